@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+[System.Serializable]
+class ShowAdConfig
+{
+	public GameState GameStateForShowingAd = GameState.GameOver;
+	public int GameStateCountForShowingAd = 3;
+	public float ShowingAdDelay = 0.2f;
+	public List<InterstitialAdType> ListInterstitialAdType = new List<InterstitialAdType>();
+}
