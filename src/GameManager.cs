@@ -6,7 +6,7 @@ using BeltezaGames;
 
 public enum GameState
 {
-    Prepare, Playing, Pause, Revive, GameOver
+    Prepare, Playing, Pause, Revive, GameOver, MainMenu
 }
 
 public enum GameMode
@@ -16,7 +16,7 @@ public enum GameMode
 
 public enum ControlMode
 {
-    CONTROLBTN, SWIPE
+    CONTROLBTN, TILT
 }
 
 public class GameManager : MonoBehaviour

@@ -6,5 +6,5 @@ class ShowAdConfig
 	public GameState GameStateForShowingAd = GameState.GameOver;
 	public int GameStateCountForShowingAd = 3;
 	public float ShowingAdDelay = 0.2f;
-	public List<InterstitialAdType> ListInterstitialAdType = new List<InterstitialAdType>();
+	public List<GoogleMgr.AdType> ListInterstitialAdType = new List<GoogleMgr.AdType>();
 }

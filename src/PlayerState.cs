@@ -1,0 +1,4 @@
+public enum PlayerState
+{
+    Prepare, Living, Die
+}

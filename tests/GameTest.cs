@@ -1,0 +1,39 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Each test: a fresh engine, its own PlayerPrefs folder and the game's static modes at their defaults.</summary>
+public abstract class GameTest : IDisposable
+{
+	protected readonly string dataPath = Path.Combine(Path.GetTempPath(), "road-tests", Guid.NewGuid().ToString("N"));
+
+	protected GameTest()
+	{
+		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", dataPath);
+		Engine.Reset();
+		Scenes.Register();
+		GameManager.SetGameMode(GameMode.ONE_WAY);
+		GameManager.SetControlMode(ControlMode.CONTROLBTN);
+		GameManager.SetEnvironmentIndex(0);
+	}
+
+	/// <summary>Runs commands as the start reads them.</summary>
+	protected static void Play(params string[] commands) => Array.ForEach(commands, Program.Run);
+
+	protected static void StartRun(float seconds = 0.5f)
+	{
+		Engine.LoadScene(Scenes.Gameplay);
+		Engine.Run(seconds);
+	}
+
+	protected static T Field<T>(object target, string name) => target.Get<T>(name);
+
+	public void Dispose()
+	{
+		Engine.Reset();
+		Directory.Delete(dataPath, true);
+	}
+}
