@@ -109,7 +109,13 @@ public static class Scenes
 		return Engine.Asset(path);
 	}
 
-	static GameObject Ground(string environment, Material material) => Engine.Asset(Body(environment + "Ground", new Vector3(20f, 0.1f, 20f), material));
+	/// <summary>A ground piece: its ItemController sends it back to the pool once passed.</summary>
+	static GameObject Ground(string environment, Material material)
+	{
+		var ground = Body(environment + "Ground", new Vector3(20f, 0.1f, 20f), material);
+		ground.AddComponent<ItemController>();
+		return Engine.Asset(ground);
+	}
 
 	static GameObject Vehicle(int index)
 	{

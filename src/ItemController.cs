@@ -2,10 +2,16 @@ using UnityEngine;
 using BeltezaGames;
 
 /// <summary>
-/// A coin that GameManager pools: the player drives into it to collect it, and it goes back to the pool.
+/// An item of the road that GameManager pools: a coin, which the player collects by driving into it, or a
+/// ground piece, which has no collider. Either goes back to its pool once the camera has passed it.
 /// </summary>
 public class ItemController : MonoBehaviour
 {
+    private void OnBecameInvisible()
+    {
+        gameObject.SetActive(false);
+    }
+
     private void OnTriggerEnter(Collider other)
     {
         if (other.CompareTag("Player"))

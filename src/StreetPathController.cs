@@ -15,6 +15,12 @@ public class StreetPathController : MonoBehaviour
 	[SerializeField]
 	private Transform[] coinTrans_2;
 
+	private void OnBecameInvisible() // passed by the camera: back to the pool, and the next path is laid ahead
+	{
+		gameObject.SetActive(false);
+		GameManager.Instance.CreateNextStreetPath(false);
+	}
+
 	public void CreateObjects()
 	{
 		StartCoroutine(CreatingObjects());

@@ -60,6 +60,10 @@ public class VehicleController : MonoBehaviour
 			{
 				gameObject.SetActive(false);
 			}
+			else if (transform.position.z < CameraController.Instance.transform.position.z) // passed by the camera
+			{
+				gameObject.SetActive(false);
+			}
 		}
 	}
 

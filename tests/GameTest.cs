@@ -23,10 +23,16 @@ public abstract class GameTest : IDisposable
 	/// <summary>Runs commands as the start reads them.</summary>
 	protected static void Play(params string[] commands) => Array.ForEach(commands, Program.Run);
 
-	protected static void StartRun(float seconds = 0.5f)
+	/// <summary>Loads the game scene; the GameManager's fields may be set before it starts.</summary>
+	protected static GameManager StartRun(float seconds = 0.5f, params (string field, object value)[] config)
 	{
 		Engine.LoadScene(Scenes.Gameplay);
+		foreach (var (field, value) in config)
+		{
+			GameManager.Instance.Set(field, value);
+		}
 		Engine.Run(seconds);
+		return GameManager.Instance;
 	}
 
 	protected static T Field<T>(object target, string name) => target.Get<T>(name);
