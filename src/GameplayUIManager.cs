@@ -322,7 +322,7 @@ public class GameplayUIManager : MonoBehaviour
 
     public void DoubleCoinsBtn() 
     {
-
+        RewardCoins(CoinManager.Instance.CoinsCollected, 0.5f);
     }
 
     public void CloseBtn()
