@@ -302,6 +302,10 @@ public class GameManager : MonoBehaviour
     {
         while (true)
         {
+            while (gameState == GameState.Pause)
+            {
+                yield return null;
+            }
             if (PlayerController.Instance.PlayerState == PlayerState.Living)
             {
                 yield return new WaitForSeconds(1f);
@@ -309,10 +313,6 @@ public class GameManager : MonoBehaviour
             }
             else
             {
-                while (gameState == GameState.Pause)
-                {
-                    yield return null;
-                }
                 yield return null;
             }
         }

@@ -48,9 +48,16 @@ namespace BeltezaGames
             musicSource.Pause();
         }
 
+        /// <summary>
+        /// Paused music goes on; music that was stopped plays again.
+        /// </summary>
         public void ResumeMusic()
         {
             musicSource.UnPause();
+            if (!musicSource.isPlaying)
+            {
+                musicSource.Play();
+            }
         }
 
         public void StopMusic()
