@@ -35,7 +35,35 @@ public abstract class GameTest : IDisposable
 		return GameManager.Instance;
 	}
 
+	protected static readonly (string, object) NoTraffic = ("vehicleFrequency", 0f);
+
 	protected static T Field<T>(object target, string name) => target.Get<T>(name);
+
+	protected static T UI<T>(string name) => GameplayUIManager.Instance.Get<T>(name);
+
+	/// <summary>An intact vehicle on the car: they touch in the next frame.</summary>
+	protected static void Crash()
+	{
+		GameManager.Instance.CreateVehicle(PlayerController.Instance.transform.position);
+		Engine.Step();
+	}
+
+	/// <summary>What the stand-ins print while the commands run.</summary>
+	protected static string Output(params string[] commands)
+	{
+		var console = Console.Out;
+		var output = new StringWriter();
+		Console.SetOut(output);
+		try
+		{
+			Play(commands);
+		}
+		finally
+		{
+			Console.SetOut(console);
+		}
+		return output.ToString();
+	}
 
 	public void Dispose()
 	{
