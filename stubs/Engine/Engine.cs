@@ -184,20 +184,22 @@ namespace UnityEngine
 			}
 			foreach (var t in go.transform.Subtree)
 			{
-				foreach (var b in t.gameObject.components.OfType<MonoBehaviour>().ToList())
+				t.gameObject.components.OfType<MonoBehaviour>().ToList().ForEach(Wake);
+			}
+		}
+
+		internal static void Wake(MonoBehaviour b)
+		{
+			if (b.IsAlive && b.gameObject.activeInHierarchy && !building)
+			{
+				if (!b.awoken)
 				{
-					if (b.IsAlive && b.gameObject.activeInHierarchy)
-					{
-						if (!b.awoken)
-						{
-							b.awoken = true;
-							Send(b, "Awake");
-						}
-						if (b.IsAlive && b.gameObject.activeInHierarchy)
-						{
-							Send(b, "OnEnable");
-						}
-					}
+					b.awoken = true;
+					Send(b, "Awake");
+				}
+				if (b.IsAlive && b.gameObject.activeInHierarchy)
+				{
+					Send(b, "OnEnable");
 				}
 			}
 		}

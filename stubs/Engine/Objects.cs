@@ -109,9 +109,9 @@ namespace UnityEngine
 		public T AddComponent<T>() where T : Component, new()
 		{
 			var c = (T)Attach(new T());
-			if (c is MonoBehaviour && !Engine.building && activeInHierarchy)
+			if (c is MonoBehaviour b)
 			{
-				Engine.Wake(this);
+				Engine.Wake(b);
 			}
 			return c;
 		}
