@@ -364,7 +364,7 @@ namespace UnityEngine
 				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
 					bool kept = t.Assembly == typeof(Engine).Assembly || f.IsPublic || f.IsDefined(typeof(SerializeField));
-					if (kept && !f.IsNotSerialized)
+					if (kept && !f.IsDefined(typeof(NonSerializedAttribute)))
 					{
 						f.SetValue(to, Remap(f.GetValue(from), map));
 					}
