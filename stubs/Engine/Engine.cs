@@ -64,7 +64,6 @@ namespace UnityEngine
 		{
 			foreach (var t in go.transform.Subtree)
 			{
-				t.gameObject.asset = true;
 				objects.Remove(t.gameObject);
 			}
 			return go;

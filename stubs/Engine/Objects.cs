@@ -70,7 +70,7 @@ namespace UnityEngine
 	public class GameObject : Object
 	{
 		[NonSerialized] internal List<Component> components = new List<Component>();
-		[NonSerialized] internal bool keep, asset;
+		[NonSerialized] internal bool keep;
 		public string tag = "Untagged";
 
 		public GameObject(string name = "GameObject")
@@ -145,7 +145,6 @@ namespace UnityEngine
 
 		public GameObject gameObject { get => owner; internal set { owner = value; name = value.name; } }
 		public Transform transform => gameObject.transform;
-		public string tag => gameObject.tag;
 		internal override bool IsAlive => !destroyed && owner != null && !owner.destroyed;
 
 		public T GetComponent<T>() => gameObject.GetComponent<T>();
