@@ -226,11 +226,14 @@ public static class Scenes
 	/// <summary>Sets a field by its name, as the engine does from a scene file.</summary>
 	public static T Set<T>(this T target, string field, object value)
 	{
-		target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+		FieldOf(target, field).SetValue(target, value);
 		return target;
 	}
 
 	/// <summary>Reads a field by its name.</summary>
 	public static F Get<F>(this object target, string field) =>
-		(F)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
+		(F)FieldOf(target, field).GetValue(target);
+
+	static FieldInfo FieldOf(object target, string field) =>
+		target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 }

@@ -177,10 +177,6 @@ namespace UnityEngine
 		/// <summary>Awake (once) and OnEnable for the behaviours of an object and its children that are active.</summary>
 		internal static void Wake(GameObject go)
 		{
-			if (building)
-			{
-				return;
-			}
 			foreach (var t in go.transform.Subtree)
 			{
 				t.gameObject.components.OfType<MonoBehaviour>().ToList().ForEach(Wake);
@@ -315,11 +311,11 @@ namespace UnityEngine
 		static void Visibility()
 		{
 			var cam = Camera.main;
+			float z = cam == null ? 0f : cam.transform.position.z;
 			foreach (var r in Live().SelectMany(o => o.components.OfType<Renderer>()).ToList())
 			{
 				bool active = r.IsAlive && r.gameObject.activeInHierarchy;
 				var b = r.bounds;
-				float z = cam == null ? 0f : cam.transform.position.z;
 				bool visible = active && cam != null && b.max.z >= z && b.min.z <= z + cam.farClipPlane;
 				if (visible != r.isVisible)
 				{
