@@ -165,10 +165,13 @@ public class GameManager : MonoBehaviour
     {
         GameState = GameState.Playing;
         gameState = GameState.Playing;
-        StartCoroutine(CountingScore());
-        if (GameMode != GameMode.FREE_RIDE)
+        if (!IsRevived) // a revived run goes on with the counting it started
         {
-            StartCoroutine(CountingBonusScore());
+            StartCoroutine(CountingScore());
+            if (GameMode != GameMode.FREE_RIDE)
+            {
+                StartCoroutine(CountingBonusScore());
+            }
         }
         if (IsRevived)
         {

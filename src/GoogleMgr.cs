@@ -68,6 +68,13 @@ public class GoogleMgr : MonoBehaviour
 		RequestIntertialAd();
 		RequestRewardAd();
 	}
+
+	void OnDestroy()
+	{
+		RewardBasedVideoAd.Instance.OnAdRewarded -= this.HandleRewardReceived;
+		RewardBasedVideoAd.Instance.OnAdClosed -= this.HandleRewardClosed;
+	}
+
 	void RequestBanner()
 	{
 
@@ -159,6 +166,7 @@ public class GoogleMgr : MonoBehaviour
 				}
 				else
 				{
+					Interstitial.Destroy();
 					RequestIntertialAd();
 				}
 				break;

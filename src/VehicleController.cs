@@ -251,9 +251,12 @@ public class VehicleController : MonoBehaviour
 			isVisible = false;
 			IsReverseVehicle = false;
 			IsBroken = false;
+			turningDir = Vector3.zero;
+			hitVehicle = null;
 			if (carBurningEffect != null)
 			{
 				carBurningEffect.SetActive(false);
+				carBurningEffect = null;
 			}
 		}
 	}

@@ -93,5 +93,18 @@ public class DrivingTests : GameTest
 		Assert.Equal(2, AudioSource.played.Count(clip => clip.name == "carImpact"));
 		Play("wait 5");
 		Assert.False(ahead.gameObject.activeSelf || third.gameObject.activeSelf);
+
+		float z = PlayerController.Instance.transform.position.z;
+		var seen = Object.FindObjectsOfType<VehicleController>();
+		game.CreateVehicle(new Vector3(-3.3f, 0f, z + 40f));
+		var turning = Object.FindObjectsOfType<VehicleController>().Except(seen).Single();
+		game.CreateVehicle(new Vector3(-3.3f, 0f, z + 47f));
+		Play("wait 0.1");
+		Assert.True(turning.transform.position.x > -3.3f);
+		turning.gameObject.SetActive(false); // taken back by the pool mid-turn, then reused
+		turning.transform.position = new Vector3(-3.3f, 0f, z + 100f);
+		turning.gameObject.SetActive(true);
+		Play("wait 0.5");
+		Assert.Equal(-3.3f, turning.transform.position.x);
 	}
 }

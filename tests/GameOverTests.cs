@@ -97,7 +97,11 @@ public class GameOverTests : GameTest
 			Engine.Step();
 		}
 		var last = GameManager.Instance;
+		var restart = GoogleMgr.OnRewardReceive;
+		int rewards = 0;
+		GoogleMgr.OnRewardReceive = () => { rewards++; restart(); };
 		Assert.Contains("[ad] rewarded video shown", Output("GameplayUIManager.RestartBtn 0", "wait 0.05"));
+		Assert.Equal(1, rewards);
 		Assert.Equal(0, PlayerPrefs.GetInt("dt"));
 		Assert.NotSame(last, GameManager.Instance);
 	}
@@ -143,5 +147,8 @@ public class GameOverTests : GameTest
 		Assert.Equal(CharacterManager.Instance.characters[0].GetComponent<MeshRenderer>().sharedMaterial.color, car.GetComponent<MeshRenderer>().material.color);
 		Play("wait 0.6");
 		Assert.True(SoundManager.Instance.GetComponent<AudioSource>().isPlaying);
+		int score = ScoreManager.Instance.Score;
+		Play("wait 3");
+		Assert.InRange(ScoreManager.Instance.Score, score + 2, score + 3);
 	}
 }
