@@ -165,20 +165,17 @@ public class GameManager : MonoBehaviour
     {
         GameState = GameState.Playing;
         gameState = GameState.Playing;
-        if (!IsRevived) // a revived run goes on with the counting it started
+        if (IsRevived) // a revived run goes on with the counting it started
+        {
+            ResumeBackgroundMusic(0.5f);
+        }
+        else
         {
             StartCoroutine(CountingScore());
             if (GameMode != GameMode.FREE_RIDE)
             {
                 StartCoroutine(CountingBonusScore());
             }
-        }
-        if (IsRevived)
-        {
-            ResumeBackgroundMusic(0.5f);
-        }
-        else
-        {
             StartBackgroundMusic(0.5f);
         }
     }
