@@ -83,7 +83,7 @@ namespace UnityEngine
 		{
 			frame++;
 			Time.time += Time.deltaTime;
-			var behaviours = Live().Where(o => o.activeInHierarchy).SelectMany(o => o.components.OfType<MonoBehaviour>()).ToList();
+			var behaviours = Active<MonoBehaviour>().ToList();
 			foreach (var b in behaviours.Where(b => !b.started))
 			{
 				if (b.IsAlive && b.gameObject.activeInHierarchy)
