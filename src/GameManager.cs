@@ -331,7 +331,7 @@ public class GameManager : MonoBehaviour
                 if (GameplayUIManager.Instance.IsClickingSpeedUpBtn)
                 {
                     SoundManager.Instance.PlaySound(SoundManager.Instance.scored, true, 1f);
-                    GameplayUIManager.Instance.ScaleCorverImg();
+                    GameplayUIManager.Instance.ScaleCoverImg();
                     BonusScoreCount++;
                     float timeTemp = delayTimeForBonusScore;
                     while (timeTemp > 0f)

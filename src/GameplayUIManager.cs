@@ -125,7 +125,7 @@ public class GameplayUIManager : MonoBehaviour
     {
         // The ad manager calls this method back when a reward is granted, and that callback is the
         // only way a restart goes ahead once the restart limit is reached.
-        GoogleMgr.OnRewardReceive = mRestarBack;
+        GoogleMgr.OnRewardReceive = RestartAfterReward;
         gameplayUI.SetActive(true);
         gameOverUI.SetActive(false);
         rewardUI.SetActive(false);
@@ -285,7 +285,7 @@ public class GameplayUIManager : MonoBehaviour
     /// This is the reward callback. It resets the restart counter to 0, so the next five restarts
     /// reload without an ad, and it reloads the current scene.
     /// </summary>
-    void mRestarBack() 
+    void RestartAfterReward() 
     {
         PlayerPrefs.SetInt("dt", 0);
         SceneLoader.SetTargetScene(UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
@@ -340,7 +340,7 @@ public class GameplayUIManager : MonoBehaviour
         StartCoroutine(CountEarnedCoins(coins, delay));
     }
 
-    public void ScaleCorverImg()
+    public void ScaleCoverImg()
     {
         StartCoroutine(ScalingCoverImg());
     }
