@@ -65,7 +65,7 @@ public class GoogleMgr : MonoBehaviour
 
 		rewardBasedVideo.OnAdClosed += this.HandleRewardClosed;
 
-		RequestIntertialAd();
+		RequestInterstitialAd();
 		RequestRewardAd();
 	}
 
@@ -92,7 +92,6 @@ public class GoogleMgr : MonoBehaviour
 			bannerView.Destroy();
 		}
 
-		AdSize adSize = new AdSize(320, 30);
 		bannerView = new BannerView(adUnitId, AdSize.Banner, AdPosition.Bottom);
 
 		//Create empty request
@@ -101,18 +100,18 @@ public class GoogleMgr : MonoBehaviour
 		//Load the banner to banner request
 		bannerView.LoadAd(adRequest);
 	}
-	void RequestIntertialAd()
+	void RequestInterstitialAd()
 	{
 
 #if UNITY_ANDROID
-		string intertialId = "YOUR_INTERSTITIAL_AD_UNIT_ID";
+		string interstitialId = "YOUR_INTERSTITIAL_AD_UNIT_ID";
 #elif UNITY_IPHONE
-        string intertialId = "unexpected_platform";
+        string interstitialId = "unexpected_platform";
 #else
-        string intertialId = "unexpected_platform";
+        string interstitialId = "unexpected_platform";
 #endif
 		//Setup an empty request
-		Interstitial = new InterstitialAd(intertialId);
+		Interstitial = new InterstitialAd(interstitialId);
 
 		Interstitial.OnAdClosed += HandleInterClose;
 
@@ -123,22 +122,22 @@ public class GoogleMgr : MonoBehaviour
 	public void HandleInterClose(object sender, EventArgs args)
 	{
 		Interstitial.Destroy();
-		RequestIntertialAd();
+		RequestInterstitialAd();
 	}
 	void RequestRewardAd()
 	{
 
 #if UNITY_ANDROID
-		string intertialId = "YOUR_REWARDED_AD_UNIT_ID";
+		string rewardAdId = "YOUR_REWARDED_AD_UNIT_ID";
 #elif UNITY_IPHONE
-        string intertialId = "unexpected_platform";
+        string rewardAdId = "unexpected_platform";
 #else
-        string intertialId = "unexpected_platform";
+        string rewardAdId = "unexpected_platform";
 #endif
 
 		//Setup an empty request
 		AdRequest adRequest = new AdRequest.Builder().Build();
-		rewardBasedVideo.LoadAd(adRequest, intertialId);
+		rewardBasedVideo.LoadAd(adRequest, rewardAdId);
 	}
 
 	public void HandleRewardReceived(object sender, EventArgs args)
@@ -167,7 +166,7 @@ public class GoogleMgr : MonoBehaviour
 				else
 				{
 					Interstitial.Destroy();
-					RequestIntertialAd();
+					RequestInterstitialAd();
 				}
 				break;
 			case AdType.RewardAd:
