@@ -16,8 +16,8 @@ public class VehicleController : MonoBehaviour
 
 	private Vector3 turningDir = Vector3.zero;
 	private VehicleController hitVehicle; // other vehicle that has in front of us
-	private Transform rayPoint_1; // ray point that has same position of vehicle but left
-	private Transform rayPoint_2; // ray point that has same position of vehicle but right
+	private Transform rayPointLeft; // ray point that has same position of vehicle but left
+	private Transform rayPointRight; // ray point that has same position of vehicle but right
 	private Color originalColor = Color.white;
 	private RaycastHit hit;
 	private GameObject carBurningEffect;
@@ -72,16 +72,16 @@ public class VehicleController : MonoBehaviour
 		originalColor = meshRender.material.color;
 		Vector3 rayPoint = transform.position + Vector3.up * 0.5f;
 
-		Vector3 collidingPoint_1 = rayPoint + Vector3.left * (meshRender.bounds.size.x / 2 + 0.1f);
-		Vector3 collidingPoint_2 = rayPoint + Vector3.right * (meshRender.bounds.size.x / 2 + 0.1f);
+		Vector3 collidingPointLeft = rayPoint + Vector3.left * (meshRender.bounds.size.x / 2 + 0.1f);
+		Vector3 collidingPointRight = rayPoint + Vector3.right * (meshRender.bounds.size.x / 2 + 0.1f);
 
-		rayPoint_1 = new GameObject("RayPoint_1").transform;
-		rayPoint_1.position = collidingPoint_1;
-		rayPoint_1.SetParent(transform);
+		rayPointLeft = new GameObject("RayPointLeft").transform;
+		rayPointLeft.position = collidingPointLeft;
+		rayPointLeft.SetParent(transform);
 
-		rayPoint_2 = new GameObject("RayPoint_2").transform;
-		rayPoint_2.position = collidingPoint_2;
-		rayPoint_2.SetParent(transform);
+		rayPointRight = new GameObject("RayPointRight").transform;
+		rayPointRight.position = collidingPointRight;
+		rayPointRight.SetParent(transform);
 	}
 
 	private void Update()
@@ -90,17 +90,17 @@ public class VehicleController : MonoBehaviour
 		{
 			meshCollider.enabled = false; // prevent raycast hits itself
 
-			Ray ray_0 = new Ray(transform.position + Vector3.up * 0.5f, Vector3.forward);
-			Ray ray_1 = new Ray(rayPoint_1.position, Vector3.forward);
-			Ray ray_2 = new Ray(rayPoint_2.position, Vector3.forward);
-			bool isHit = Physics.Raycast(ray_0, out hit, raycastDistance);
+			Ray rayCenter = new Ray(transform.position + Vector3.up * 0.5f, Vector3.forward);
+			Ray rayLeft = new Ray(rayPointLeft.position, Vector3.forward);
+			Ray rayRight = new Ray(rayPointRight.position, Vector3.forward);
+			bool isHit = Physics.Raycast(rayCenter, out hit, raycastDistance);
 			if (!isHit)
 			{
-				isHit = Physics.Raycast(ray_1, out hit, raycastDistance); // check collider by left side of vehicle
+				isHit = Physics.Raycast(rayLeft, out hit, raycastDistance); // check collider by left side of vehicle
 			}
 			if (!isHit)
 			{
-				isHit = Physics.Raycast(ray_2, out hit, raycastDistance); // check collider by right side of vehicle
+				isHit = Physics.Raycast(rayRight, out hit, raycastDistance); // check collider by right side of vehicle
 			}
 
 			meshCollider.enabled = true; // re-enable collider
