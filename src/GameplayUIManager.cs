@@ -180,7 +180,7 @@ public class GameplayUIManager : MonoBehaviour
             totalCoinTxt_GameOver.text = CoinManager.Instance.Coins.ToString();
             // The best distance is read from the "TOP_DISTANCE" key and formatted with the same
             // metre and kilometre rule as the live distance.
-            float bestDistance = PlayerPrefs.GetFloat("TOP_DISTANCE");
+            float bestDistance = PlayerPrefs.GetFloat(GameManager.BEST_DISTANCE_PPK);
             if (bestDistance < 1000f)
             {
                 bestDistanceTxt.text = Mathf.RoundToInt(bestDistance).ToString() + " M";
@@ -355,9 +355,9 @@ public class GameplayUIManager : MonoBehaviour
 
         // The badge shows only when the stored previous best is lower than the current best.
         // Storing the new value means the same record shows the badge only once.
-        if (PlayerPrefs.GetInt("PREVIOUS_BEST_SCORE", 0) < ScoreManager.Instance.BestScore)
+        if (PlayerPrefs.GetInt(GameManager.PREVIOUS_BEST_SCORE_PPK, 0) < ScoreManager.Instance.BestScore)
         {
-            PlayerPrefs.SetInt("PREVIOUS_BEST_SCORE", ScoreManager.Instance.BestScore);
+            PlayerPrefs.SetInt(GameManager.PREVIOUS_BEST_SCORE_PPK, ScoreManager.Instance.BestScore);
             newBest.SetActive(true);
         }
         else 

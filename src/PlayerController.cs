@@ -295,9 +295,9 @@ public class PlayerController : MonoBehaviour
 	{
 		playerState = PlayerState = PlayerState.Die;
 		BeltezaGames.SoundManager.Instance.PlaySound(BeltezaGames.SoundManager.Instance.carImpact);
-		if (PlayerPrefs.GetFloat("TOP_DISTANCE", 0) < transform.position.z)
+		if (PlayerPrefs.GetFloat(GameManager.BEST_DISTANCE_PPK, 0) < transform.position.z)
 		{
-			PlayerPrefs.SetFloat("TOP_DISTANCE", transform.position.z);
+			PlayerPrefs.SetFloat(GameManager.BEST_DISTANCE_PPK, transform.position.z);
 		}
 	}
 
