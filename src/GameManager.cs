@@ -333,11 +333,11 @@ public class GameManager : MonoBehaviour
                     SoundManager.Instance.PlaySound(SoundManager.Instance.scored, true, 1f);
                     GameplayUIManager.Instance.ScaleCoverImg();
                     BonusScoreCount++;
-                    float timeTemp = delayTimeForBonusScore;
-                    while (timeTemp > 0f)
+                    float timeLeft = delayTimeForBonusScore;
+                    while (timeLeft > 0f)
                     {
                         yield return null;
-                        timeTemp -= Time.deltaTime;
+                        timeLeft -= Time.deltaTime;
                         if (GameplayUIManager.Instance.IsClickingSpeedUpBtn == false)
                         {
                             break;

@@ -409,8 +409,8 @@ public class GameplayUIManager : MonoBehaviour
 
         // The shown value steps down by one each second. With a wait time of 5 it shows 5, 4, 3,
         // 2, 1, then hides the panel and ends the game.
-        float temp = GameManager.Instance.ReviveWaitTime;
-        while (temp > 0)
+        float secondsLeft = GameManager.Instance.ReviveWaitTime;
+        while (secondsLeft > 0)
         {
             // Once the panel has been hidden by the revive or skip buttons, the coroutine exits
             // without calling GameOver.
@@ -419,8 +419,8 @@ public class GameplayUIManager : MonoBehaviour
                 yield break;
             }
 
-            reviveCountDownTxt.text = temp.ToString();
-            temp--;
+            reviveCountDownTxt.text = secondsLeft.ToString();
+            secondsLeft--;
             yield return new WaitForSeconds(1f);
         }
 
@@ -488,13 +488,13 @@ public class GameplayUIManager : MonoBehaviour
         // and plays a sound, 0.07 seconds apart, so 50 coins take about 3.5 seconds.
         earnedCoinsTxt.text = 0.ToString();
         yield return new WaitForSeconds(delay);
-        int temp = 0;
+        int countedCoins = 0;
         // When coins is zero or negative, the loop is skipped and the close button appears
         // straight after the delay.
-        while (temp < coins)
+        while (countedCoins < coins)
         {
-            temp++;
-            earnedCoinsTxt.text = temp.ToString();
+            countedCoins++;
+            earnedCoinsTxt.text = countedCoins.ToString();
             CoinManager.Instance.AddCoins(1);
             SoundManager.Instance.PlaySound(SoundManager.Instance.coinCount, true);
             yield return new WaitForSeconds(0.07f);
